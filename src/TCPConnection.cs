@@ -25,11 +25,12 @@ namespace WatchServices
         public void StopServer()
         {
             m_isStart = false;
-            if (m_hSock != null)
+            Socket hSock = m_hSock;
+            m_hSock = null;
+            if (hSock != null)
             {
-                m_hSock.Close();
-                m_hSock.Dispose();
-                m_hSock = null;
+                hSock.Close();
+                hSock.Dispose();
             }
 
             if (m_th != null && m_th.IsAlive)
