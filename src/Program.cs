@@ -1,4 +1,5 @@
 using System.ServiceProcess;
+using System.Windows.Forms;
 
 namespace WatchServices
 {
@@ -7,8 +8,13 @@ namespace WatchServices
         /// <summary>
         /// 该应用程序的主入口点。
         /// </summary>
-        static void Main()
+        static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "/test")
+            {
+                Application.Run(new TestForm());
+                return;
+            }
             ServiceBase[] ServicesToRun;
             ServicesToRun = new ServiceBase[] 
 			{ 

@@ -54,6 +54,11 @@ namespace WatchServices
 
         public void Test()
         {
+            System.Management.ManagementObject oManObject = new System.Management.ManagementObject(new System.Management.ManagementPath(string.Format("Win32_Service.Name='{0}'", ServiceClass.SSM.MediaGateway.MediaGatewayService.SERVICE_NAME)));
+            int iProcessId = Convert.ToInt32(oManObject["ProcessId"]);
+            oManObject.Dispose();
+            if (iProcessId != 0)
+                Process.GetProcessById(iProcessId).Kill();
         }
 
         public bool SetServiceStartMode(string strServiceName, ServiceStartMode svcStartMode)
