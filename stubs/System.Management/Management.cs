@@ -66,6 +66,13 @@ namespace System.Management
                 throw new ManagementException("Not found");
         }
 
+        // The service's process while it runs, else null; callers hold the lock on s_dicProcess.
+        Process GetRunningProcess()
+        {
+            Process oProcess;
+            return s_dicProcess.TryGetValue(m_strPath, out oProcess) && !oProcess.HasExited ? oProcess : null;
+        }
+
         public override object this[string strName]
         {
             get
@@ -73,13 +80,12 @@ namespace System.Management
                 Get();
                 lock (s_dicProcess)
                 {
-                    Process oProcess;
-                    bool bRunning = s_dicProcess.TryGetValue(m_strPath, out oProcess) && !oProcess.HasExited;
+                    Process oProcess = GetRunningProcess();
                     object oStartMode;
                     switch (strName)
                     {
-                        case "State": return bRunning ? "Running" : "Stopped";
-                        case "ProcessId": return bRunning ? (uint)oProcess.Id : 0u;
+                        case "State": return oProcess != null ? "Running" : "Stopped";
+                        case "ProcessId": return oProcess != null ? (uint)oProcess.Id : 0u;
                         case "PathName": return m_strPath;
                         case "StartMode": return s_dicStartMode.TryGetValue(m_strPath, out oStartMode) ? oStartMode : "Manual";
                         default: return base[strName];
@@ -99,11 +105,10 @@ namespace System.Management
             Get();
             lock (s_dicProcess)
             {
-                Process oProcess;
-                bool bRunning = s_dicProcess.TryGetValue(m_strPath, out oProcess) && !oProcess.HasExited;
-                if (strMethod == "StartService" && !bRunning)
+                Process oProcess = GetRunningProcess();
+                if (strMethod == "StartService" && oProcess == null)
                     s_dicProcess[m_strPath] = Process.Start(new ProcessStartInfo(m_strPath) { UseShellExecute = false });
-                else if (strMethod == "StopService" && bRunning)
+                else if (strMethod == "StopService" && oProcess != null)
                 {
                     oProcess.Kill();
                     oProcess.WaitForExit();
