@@ -13,13 +13,14 @@ using Xunit;
 
 public class WatchSystemControlTests : IDisposable
 {
+    static string[] s_strServices = new string[] { "MediaGateway", "Watched" };
     string m_strDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     WatchSystemControl m_sysCtrl = new WatchSystemControl();
 
     public WatchSystemControlTests()
     {
         Directory.CreateDirectory(m_strDir);
-        foreach (string strName in new string[] { "MediaGateway", "Watched" })
+        foreach (string strName in s_strServices)
         {
             File.WriteAllText(Path.Combine(m_strDir, strName), "#!/bin/sh\nexec sleep 600\n");
             Process.Start("chmod", "+x " + Path.Combine(m_strDir, strName)).WaitForExit();
@@ -31,7 +32,7 @@ public class WatchSystemControlTests : IDisposable
     public void Dispose()
     {
         m_sysCtrl.StopServer();
-        foreach (string strName in new string[] { "MediaGateway", "Watched" })
+        foreach (string strName in s_strServices)
             Service(strName).InvokeMethod("StopService", null, null);
         Directory.Delete(m_strDir, true);
     }
@@ -118,7 +119,7 @@ public class WatchSystemControlTests : IDisposable
         Send("/StopService #NotInstalled");
         Kill("Watched");
         Kill("MediaGateway");
-        iPid = WaitForNewPid("MediaGateway", iPid);
+        WaitForNewPid("MediaGateway", iPid);
         Assert.Equal(0u, GetPid("Watched"));
 
         Send("/StartService #Watched");
