@@ -3,6 +3,7 @@ using System.Text;
 using System.Threading;
 using System.Net.Sockets;
 using System.Net;
+using System.Diagnostics;
 
 namespace WatchServices
 {
@@ -55,7 +56,7 @@ namespace WatchServices
 
             try
             {
-                hIpData = new IPEndPoint(IPAddress.Any, 4686);
+                hIpData = new IPEndPoint(IPAddress.Loopback, 4686);
                 m_hSock = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 m_hSock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 m_hSock.Bind(hIpData);
@@ -63,6 +64,7 @@ namespace WatchServices
             }
             catch(Exception ex)
             {
+                Trace.WriteLine(ex.ToString());
                 if(m_hSock != null)
                     m_hSock.Close();
                 m_hSock = null;
@@ -72,9 +74,10 @@ namespace WatchServices
 
             while (m_isStart)
             {
+                Socket hSub = null;
                 try
                 {
-                    Socket hSub = m_hSock.Accept();
+                    hSub = m_hSock.Accept();
                     if ((nRecvSize = hSub.Receive(byMsg, byMsg.Length - 1, SocketFlags.None)) > 0)
                     {
                         byMsg[nRecvSize] = 0;
@@ -83,7 +86,6 @@ namespace WatchServices
                         if (!m_isStart) break;
                         D_Callback(strCmd);
                     }
-                    hSub.Close();
                 }
                 catch (Exception)
                 {
@@ -99,6 +101,8 @@ namespace WatchServices
                 }
                 finally
                 {
+                    if (hSub != null)
+                        hSub.Close();
                     Thread.Sleep(10);
                 }
             }           

@@ -117,6 +117,8 @@ public class WatchSystemControlTests : IDisposable
 
         Send("/StopService #Watched");
         Send("/StopService #NotInstalled");
+        // Commands are taken from this machine alone: the port is not open on its other addresses.
+        Assert.Throws<SocketException>(() => new TcpClient("127.0.0.2", 4686).Close());
         Kill("Watched");
         Kill("MediaGateway");
         WaitForNewPid("MediaGateway", iPid);
