@@ -63,13 +63,14 @@ namespace WatchServices
 
         public bool SetServiceStartMode(string strServiceName, ServiceStartMode svcStartMode)
         {
+            System.Management.ManagementObject oManObject = null;
             try
             {
                 string strEscapedName = (strServiceName ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
                 System.Management.ManagementPath oPath = new System.Management.ManagementPath(string.Format("Win32_Service.Name='{0}'", strEscapedName));
                 if(oPath != null)
                 {
-                    System.Management.ManagementObject oManObject = new System.Management.ManagementObject(oPath);
+                    oManObject = new System.Management.ManagementObject(oPath);
                     System.Management.ManagementBaseObject oInPar = oManObject.GetMethodParameters("Change");
                     if(svcStartMode == ServiceStartMode.Automatic)
                         oInPar["StartMode"] = "Automatic";
@@ -91,6 +92,8 @@ namespace WatchServices
             }
             catch (Exception)
             {
+                if (oManObject != null)
+                    oManObject.Dispose();
                 return false;
             }
             return false;

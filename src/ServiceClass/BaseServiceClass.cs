@@ -15,7 +15,15 @@ namespace ServiceClass
         {
             m_strName = strName;
             m_oService = new ManagementObject(new ManagementPath(string.Format("Win32_Service.Name='{0}'", strName.Replace("\\", "\\\\").Replace("'", "\\'"))));
-            m_oService.Get();
+            try
+            {
+                m_oService.Get();
+            }
+            catch (ManagementException)
+            {
+                m_oService.Dispose();
+                throw;
+            }
         }
 
         public string GetServiceName
