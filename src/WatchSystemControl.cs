@@ -22,7 +22,7 @@ namespace WatchServices
             {
                 if (m_lstBaseServie[iIdx].GetType() == typeof(ServiceClass.SSM.MediaGateway.MediaGatewayService))
                 {
-                    ((ServiceClass.SSM.MediaGateway.MediaGatewayService)m_lstBaseServie[iIdx]).StartStartFileSysWather();
+                    ((ServiceClass.SSM.MediaGateway.MediaGatewayService)m_lstBaseServie[iIdx]).StartFileSysWatcher();
                 }
             }
 

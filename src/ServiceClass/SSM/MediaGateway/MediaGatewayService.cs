@@ -12,7 +12,7 @@ namespace ServiceClass.SSM.MediaGateway
         {
         }
 
-        public void StartStartFileSysWather()
+        public void StartFileSysWatcher()
         {
             string strConfig = Convert.ToString(m_oService["PathName"]).Trim('"') + ".config";
             m_fsWatcher = new FileSystemWatcher(Path.GetDirectoryName(strConfig), Path.GetFileName(strConfig));
