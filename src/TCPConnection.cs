@@ -81,8 +81,7 @@ namespace WatchServices
                     if ((nRecvSize = hSub.Receive(byMsg, byMsg.Length - 1, SocketFlags.None)) > 0)
                     {
                         byMsg[nRecvSize] = 0;
-                        Encoding enCode = Encoding.UTF8;
-                        string strCmd = enCode.GetString(byMsg, 0, nRecvSize);
+                        string strCmd = Encoding.UTF8.GetString(byMsg, 0, nRecvSize);
                         if (!m_isStart) break;
                         D_Callback(strCmd);
                     }
