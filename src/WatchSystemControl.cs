@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using System.ServiceProcess;
 
-#pragma warning disable 0168, 0169, 0219
-
 namespace WatchServices
 {
     public class WatchSystemControl
